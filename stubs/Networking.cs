@@ -70,9 +70,10 @@ namespace UnityEngine
                     Finish(e.Message);
                     return;
                 }
+                string status = (int)response.StatusCode + " " + response.StatusDescription;
                 using (response)
                     Read(response);
-                Finish((int)response.StatusCode + " " + response.StatusDescription);
+                Finish(status);
             }
             catch (Exception e)
             {
