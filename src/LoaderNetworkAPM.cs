@@ -152,17 +152,16 @@ public class LoaderNetworkAPM
 		StringBuilder sb = new StringBuilder();
 		sb.AppendFormat("&server_id={0}", mInstance.iServer);
 		sb.AppendFormat("&uid={0}", mInstance.iUid);
-		// Parts are joined without zero padding: month 3, day 5, hour 7 give "357".
-		sb.AppendFormat("&log_time={0}", nowTime.Year+""+nowTime.Month+""+nowTime.Day+""+nowTime.Hour+""+nowTime.Minute+""+nowTime.Second);
+		sb.AppendFormat("&log_time={0}", nowTime.ToString("yyyyMMddHHmmss"));
 		sb.AppendFormat("&code={0}", iErrorCode);
 		// code_msg carries the delay text.
 		sb.AppendFormat("&code_msg={0}", mErrorData);
 		sb.AppendFormat("&did={0}", mInstance.mDeviceId);
 		sb.AppendFormat("&device_name={0}", mInstance.mDeviceName);
-		// game_version, device and os are fixed; setters do not change them.
+		// game_version and device are fixed; setters do not change them.
 		sb.AppendFormat("&game_version={0}", 0);
 		sb.AppendFormat("&device={0}", "android");
-		sb.AppendFormat("&os={0}", "android");
+		sb.AppendFormat("&os={0}", mInstance.mOSName);
 		sb.AppendFormat("&os_version={0}", mInstance.mOSVertion);
 		sb.AppendFormat("&Mno={0}", mInstance.mMNO);
 		sb.AppendFormat("&Nm={0}", mInstance.mNM);
@@ -181,7 +180,7 @@ public class LoaderNetworkAPM
 		private bool isDNS;
 
 		private string mUrl = "http://apm.example/api/apm/YOUR_APP_ID";
-		private string mDNS = "http://119.29.29.29/d?dn=apm.example";
+		public static string mDNS = "http://119.29.29.29/d?dn=apm.example";
 
 		/// <summary>
 		/// Milliseconds: 50 s for the post and for the DNS lookup.
