@@ -30,10 +30,7 @@ namespace UnityEngine
             Environment.OSVersion.Platform == PlatformID.Win32NT ? RuntimePlatform.WindowsPlayer
             : Directory.Exists("/System/Library") ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 
-        public static bool isEditor
-        {
-            get { return false; }
-        }
+        public static bool isEditor => false;
 
         public static string persistentDataPath { get; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PersistentData");
 
@@ -50,10 +47,7 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static DeviceType deviceType
-        {
-            get { return DeviceType.Desktop; }
-        }
+        public static DeviceType deviceType => DeviceType.Desktop;
 
         /// <summary>
         /// A hash of this machine's id, the same on every run.
@@ -88,31 +82,15 @@ namespace UnityEngine
             }
         }
 
-        public static string GetString(string key)
-        {
-            string value;
-            return Prefs.TryGetValue(key, out value) ? value : string.Empty;
-        }
+        public static string GetString(string key) => Prefs.TryGetValue(key, out string value) ? value : string.Empty;
 
-        public static void SetString(string key, string value)
-        {
-            Prefs[key] = value;
-        }
+        public static void SetString(string key, string value) => Prefs[key] = value;
 
-        public static void SetInt(string key, int value)
-        {
-            Prefs[key] = value.ToString();
-        }
+        public static void SetInt(string key, int value) => Prefs[key] = value.ToString();
 
-        public static bool HasKey(string key)
-        {
-            return Prefs.ContainsKey(key);
-        }
+        public static bool HasKey(string key) => Prefs.ContainsKey(key);
 
-        public static void DeleteKey(string key)
-        {
-            Prefs.Remove(key);
-        }
+        public static void DeleteKey(string key) => Prefs.Remove(key);
 
         public static void Save()
         {
@@ -123,15 +101,9 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message)
-        {
-            Console.WriteLine(message);
-        }
+        public static void Log(object message) => Console.WriteLine(message);
 
-        public static void LogError(object message)
-        {
-            Console.Error.WriteLine(message);
-        }
+        public static void LogError(object message) => Console.Error.WriteLine(message);
     }
 
     public struct LayerMask
@@ -139,47 +111,26 @@ namespace UnityEngine
         // Unity's built-in layers, by number; 3 has no name.
         static readonly string[] builtInLayers = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
 
-        public static int NameToLayer(string layerName)
-        {
-            return layerName == null ? -1 : Array.IndexOf(builtInLayers, layerName);
-        }
+        public static int NameToLayer(string layerName) => layerName == null ? -1 : Array.IndexOf(builtInLayers, layerName);
     }
 
     public struct Color
     {
         public float r, g, b, a;
 
-        public Color(float r, float g, float b, float a)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
+        public Color(float r, float g, float b, float a) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
     }
 
     public struct Vector4
     {
         public float x, y, z, w;
 
-        public Vector4(float x, float y, float z, float w)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
-        }
+        public Vector4(float x, float y, float z, float w) => (this.x, this.y, this.z, this.w) = (x, y, z, w);
 
-        public override string ToString()
-        {
-            return string.Format("({0}, {1}, {2}, {3})", x, y, z, w);
-        }
+        public override string ToString() => string.Format("({0}, {1}, {2}, {3})", x, y, z, w);
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
-    public class ExecuteInEditModeAttribute : Attribute
-    {
-    }
+    public class ExecuteInEditModeAttribute : Attribute { }
 
     public class Renderer : Component
     {
@@ -187,9 +138,7 @@ namespace UnityEngine
         public Vector4 lightmapScaleOffset = new Vector4(1, 1, 0, 0);
     }
 
-    public class Camera : Component
-    {
-    }
+    public class Camera : Component { }
 
     public class Canvas : Component
     {

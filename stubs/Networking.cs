@@ -12,11 +12,7 @@ namespace UnityEngine
     {
         volatile bool done;
 
-        public bool isDone
-        {
-            get { return done; }
-            internal set { done = value; }
-        }
+        public bool isDone { get => done; internal set => done = value; }
 
         public float progress { get; internal set; }
     }
@@ -124,40 +120,19 @@ namespace UnityEngine
             operation = new HttpOperation(url, "GET", null);
         }
 
-        public bool isDone
-        {
-            get { return operation.isDone; }
-        }
+        public bool isDone => operation.isDone;
 
-        public float progress
-        {
-            get { return operation.progress; }
-        }
+        public float progress => operation.progress;
 
-        public string error
-        {
-            get { return isDone ? operation.error : null; }
-        }
+        public string error => isDone ? operation.error : null;
 
-        public byte[] bytes
-        {
-            get { return isDone ? operation.bytes : new byte[0]; }
-        }
+        public byte[] bytes => isDone ? operation.bytes : new byte[0];
 
-        public string text
-        {
-            get { return Encoding.UTF8.GetString(bytes); }
-        }
+        public string text => Encoding.UTF8.GetString(bytes);
 
-        public int size
-        {
-            get { return bytes.Length; }
-        }
+        public int size => bytes.Length;
 
-        public AssetBundle assetBundle
-        {
-            get { return null; }
-        }
+        public AssetBundle assetBundle => null;
 
         public void Dispose()
         {
@@ -180,9 +155,7 @@ namespace UnityEngine
         public byte[] bytes { get; private set; }
     }
 
-    public class WWWForm
-    {
-    }
+    public class WWWForm { }
 }
 
 namespace UnityEngine.Networking
@@ -214,10 +187,7 @@ namespace UnityEngine.Networking
             return operation;
         }
 
-        public string error
-        {
-            get { return operation != null && operation.isDone ? operation.error : null; }
-        }
+        public string error => operation != null && operation.isDone ? operation.error : null;
 
         public void Dispose()
         {

@@ -18,18 +18,12 @@ namespace UnityEngine
                 obj.MarkDestroyed();
         }
 
-        internal virtual void MarkDestroyed()
-        {
-            destroyed = true;
-        }
+        internal virtual void MarkDestroyed() => destroyed = true;
 
         /// <summary>
         /// False for null and for a destroyed object, so `!obj` tells that it is gone.
         /// </summary>
-        public static implicit operator bool(Object obj)
-        {
-            return obj != null && !obj.destroyed;
-        }
+        public static implicit operator bool(Object obj) => obj != null && !obj.destroyed;
     }
 
     public class GameObject : Object
@@ -50,10 +44,7 @@ namespace UnityEngine
             all.Add(this);
         }
 
-        internal bool activeInHierarchy
-        {
-            get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
-        }
+        internal bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         /// <summary>
         /// Activating an object wakes the components that were added while it was inactive.
@@ -74,15 +65,9 @@ namespace UnityEngine
             return component;
         }
 
-        public T GetComponent<T>()
-        {
-            return components.OfType<T>().FirstOrDefault();
-        }
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentsInChildren<T>(false).FirstOrDefault();
-        }
+        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -132,15 +117,9 @@ namespace UnityEngine
 
         public GameObject gameObject { get; internal set; }
 
-        public Transform transform
-        {
-            get { return gameObject.transform; }
-        }
+        public Transform transform => gameObject.transform;
 
-        public T GetComponent<T>()
-        {
-            return gameObject.GetComponent<T>();
-        }
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
 
         internal void Wake()
         {
@@ -208,10 +187,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Component
     {
-        public void StartCoroutine(IEnumerator routine)
-        {
-            PlayerLoop.Run(new PlayerLoop.Coroutine { owner = this, steps = routine });
-        }
+        public void StartCoroutine(IEnumerator routine) => PlayerLoop.Run(new PlayerLoop.Coroutine { owner = this, steps = routine });
     }
 
     public static class Time
