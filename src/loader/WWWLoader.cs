@@ -45,9 +45,9 @@ namespace loader
             if (mNoCache)
             {
                 // A unique tick value makes every URL different so caches are skipped, e.g.
-                // "a.bin?time=638000000000000000". A URL that already has a query string gets a
-                // second '?'.
-                mWWW = new WWW(_url + "?time=" + DateTime.Now.Ticks);
+                // "a.bin?time=638000000000000000", or "a.bin?v=2&time=..." when the URL already
+                // has a query string.
+                mWWW = new WWW(_url + (_url.Contains("?") ? "&time=" : "?time=") + DateTime.Now.Ticks);
             }
             else
             {
