@@ -67,7 +67,8 @@ sealed class Scene : IDisposable
 
 /// <summary>
 /// A local HTTP server: it keeps each request's first line and body, and answers with Status and
-/// Body, or, when Stall is set, with the headers and a first part of the body and then nothing.
+/// Body, or, when Stall is set, with the headers and half of the body, and then waits until the
+/// client drops the request.
 /// </summary>
 sealed class LocalServer : IDisposable
 {
@@ -78,7 +79,7 @@ sealed class LocalServer : IDisposable
     }
 
     readonly TcpListener listener;
-    readonly ManualResetEvent closed = new ManualResetEvent(false);
+    public readonly ManualResetEvent Dropped = new ManualResetEvent(false);
     public readonly BlockingCollection<Request> Requests = new BlockingCollection<Request>();
     public string Status = "200 OK";
     public string Body = string.Empty;
@@ -143,13 +144,21 @@ sealed class LocalServer : IDisposable
             byte[] reply = Encoding.ASCII.GetBytes(head).Concat(content).ToArray();
             stream.Write(reply, 0, reply.Length);
             if (Stall)
-                closed.WaitOne();
+            {
+                try
+                {
+                    stream.Read(new byte[1], 0, 1);
+                }
+                catch (IOException)
+                {
+                }
+                Dropped.Set();
+            }
         }
     }
 
     public void Dispose()
     {
-        closed.Set();
         listener.Stop();
     }
 }
