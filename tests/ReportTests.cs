@@ -29,6 +29,18 @@ public class ReportTests
         return string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("X2")));
     }
 
+    /// <summary>
+    /// Runs InitMiniGame.Init for a channel over licence strings that were "kept", and gives them.
+    /// </summary>
+    static string[] Licence(int appId, int miniGameId)
+    {
+        LoadingUI.mStrBanHaoLeft = LoadingUI.mStrBanHaoRight = "kept";
+        InitMiniGame.AppId = appId;
+        InitMiniGame.MiniGameId = miniGameId;
+        InitMiniGame.Init();
+        return new[] { LoadingUI.mStrBanHaoLeft, LoadingUI.mStrBanHaoRight };
+    }
+
     [Fact]
     public void ChannelsSetTheirLicenceText()
     {
@@ -38,36 +50,15 @@ public class ReportTests
             LocalRoute.To(ApmReport, apm.Port);
             try
             {
-                LoadingUI.mStrBanHaoLeft = LoadingUI.mStrBanHaoRight = "kept";
-                InitMiniGame.AppId = 1;
-                InitMiniGame.Init();
-                Assert.Contains("2018SR038317", LoadingUI.mStrBanHaoLeft);
+                Assert.Contains("2018SR038317", Licence(1, 0)[0]);
                 Assert.Equal("kept", LoadingUI.mStrBanHaoRight);
-
-                foreach (int appId in new[] { 4, 6 })
-                {
-                    LoadingUI.mStrBanHaoLeft = LoadingUI.mStrBanHaoRight = "kept";
-                    InitMiniGame.AppId = appId;
-                    InitMiniGame.MiniGameId = 0;
-                    InitMiniGame.Init();
-                    Assert.Equal("kept", LoadingUI.mStrBanHaoLeft);
-                    Assert.Equal("kept", LoadingUI.mStrBanHaoRight);
-                }
-
-                InitMiniGame.AppId = 3;
-                InitMiniGame.MiniGameId = 7;
-                InitMiniGame.Init();
-                Assert.Equal(string.Empty, LoadingUI.mStrBanHaoLeft);
-                Assert.Equal(string.Empty, LoadingUI.mStrBanHaoRight);
-
-                InitMiniGame.AppId = 2;
-                InitMiniGame.MiniGameId = 983;
-                InitMiniGame.Init();
-                Assert.Contains("2016SR237284", LoadingUI.mStrBanHaoLeft);
-                Assert.Contains("新广出审[2016]4909号", LoadingUI.mStrBanHaoRight);
-                LocalServer.Request install = apm.Next();
-                Assert.StartsWith("POST /xgw/report/apm_point?", install.Line);
-                Assert.Contains("code=1000&", install.Line);
+                Assert.Equal(new[] { "kept", "kept" }, Licence(4, 0));
+                Assert.Equal(new[] { "kept", "kept" }, Licence(6, 0));
+                Assert.Equal(new[] { "", "" }, Licence(3, 7));
+                string[] both = Licence(2, 983);
+                Assert.Contains("2016SR237284", both[0]);
+                Assert.Contains("新广出审[2016]4909号", both[1]);
+                Assert.Matches(@"^POST /xgw/report/apm_point\?code=1000&", apm.Next().Line);
                 Assert.Null(apm.Next(1));
             }
             finally
@@ -86,25 +77,20 @@ public class ReportTests
     }
 
     /// <summary>
-    /// The request is a POST to the report's path with the base fields, the given ones (a value of
-    /// "*" only has to be there) and no others, signed over them all.
+    /// The request is a POST to the report's path with the given fields and the base ones, and no
+    /// others (a value of "*" only has to be there), signed over them all.
     /// </summary>
-    static void AssertSignedReport(LocalServer.Request request, string report, params string[] given)
+    static void AssertSignedReport(LocalServer.Request request, string report, string fields)
     {
         string prefix = "POST /xgw/report/" + report + "?";
         Assert.StartsWith(prefix, request.Line);
         Dictionary<string, string> query = Fields(request.Line.Substring(prefix.Length).Split(' ')[0]);
-        Dictionary<string, string> expected = Fields(string.Join("&", given));
-        expected["game"] = "mcsd";
-        expected["platform"] = "0";
-        expected["device"] = SystemInfo.deviceType.ToString();
-        expected["did"] = SystemInfo.deviceUniqueIdentifier;
-        expected["time"] = "*";
         string sign = query["sign"];
         query.Remove("sign");
-        Assert.Equal(expected.Keys.OrderBy(key => key), query.Keys.OrderBy(key => key));
-        foreach (KeyValuePair<string, string> field in expected.Where(field => field.Value != "*"))
-            Assert.Equal(field.Value, query[field.Key]);
+        Dictionary<string, string> expected = Fields(fields + "&game=mcsd&platform=0&device=Desktop&time=*&did=" + SystemInfo.deviceUniqueIdentifier);
+        foreach (string key in expected.Keys.Where(key => expected[key] == "*" && query.ContainsKey(key)).ToList())
+            expected[key] = query[key];
+        Assert.Equal(expected.OrderBy(field => field.Key), query.OrderBy(field => field.Key));
         Assert.Equal(Md5(string.Concat(query.OrderBy(field => field.Key, StringComparer.Ordinal).Select(field => field.Key + field.Value)) + ApmData.SignKey), sign);
     }
 
@@ -119,14 +105,14 @@ public class ReportTests
             try
             {
                 JaldetecApm.ReportStep(SELROZAApmCode.LoadedDll);
-                AssertSignedReport(apm.Next(), "apm_point", "code=1020", "k=" + ApmData.GetJaldetecDID());
+                AssertSignedReport(apm.Next(), "apm_point", "code=1020&k=" + ApmData.GetJaldetecDID());
                 JaldetecApm.ReportApm(7, "key", "value", "ext");
-                AssertSignedReport(apm.Next(), "apm_point", "code=7", "k=key", "v=value", "ext=ext");
+                AssertSignedReport(apm.Next(), "apm_point", "code=7&k=key&v=value&ext=ext");
                 JaldetecApm.ReportCreateRoleData("account");
-                AssertSignedReport(apm.Next(), "create_role", "account_id=account", "reg_time=*");
+                AssertSignedReport(apm.Next(), "create_role", "account_id=account&reg_time=*");
                 ApmData.ServerId = "9";
                 JaldetecApm.ReportLogin("account");
-                AssertSignedReport(apm.Next(), "role_login", "account_id=account", "reg_time=0", "server_id=9");
+                AssertSignedReport(apm.Next(), "role_login", "account_id=account&reg_time=0&server_id=9");
             }
             finally
             {
@@ -150,6 +136,11 @@ public class ReportTests
         }
     }
 
+    static void AssertPosted(string fields, LocalServer.Request post)
+    {
+        Assert.Subset(new HashSet<string>(post.Body.Split('&')), new HashSet<string>(fields.Split('&')));
+    }
+
     [Fact]
     public void ErrorLogPostsTheSetValuesThroughTheLookedUpAddress()
     {
@@ -171,10 +162,8 @@ public class ReportTests
             Assert.Equal("GET /d?dn=apm.example HTTP/1.1", lookup.Next().Line);
             LocalServer.Request post = apm.Next();
             Assert.Equal("POST http://apm.example/api/apm/YOUR_APP_ID HTTP/1.1", post.Line);
-            Dictionary<string, string> fields = Fields(post.Body);
-            Assert.Equal("server_id=3 uid=u1 code=11 code_msg=250 did=did1 device_name=phone1 os=ios os_version=17 Mno=mno1 Nm=wifi",
-                string.Join(" ", new[] { "server_id", "uid", "code", "code_msg", "did", "device_name", "os", "os_version", "Mno", "Nm" }.Select(key => key + "=" + fields[key])));
-            DateTime logTime = DateTime.ParseExact(fields["log_time"], "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+            AssertPosted("server_id=3&uid=u1&code=11&code_msg=250&did=did1&device_name=phone1&os=ios&os_version=17&Mno=mno1&Nm=wifi", post);
+            DateTime logTime = DateTime.ParseExact(Fields(post.Body)["log_time"], "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             Assert.InRange((DateTime.Now - logTime).TotalSeconds, -1, 60);
 
             LoaderNetworkAPM.SetUIDStatic("u2");
@@ -186,14 +175,11 @@ public class ReportTests
             LoaderNetworkAPM.SetMNOStatic("mno2");
             LoaderNetworkAPM.SetNMStatic("4g");
             LoaderNetworkAPM.SendLog(12);
-            fields = Fields(apm.Next().Body);
-            Assert.Equal("server_id=4 uid=u2 did=did2 device_name=phone2 os=android os_version=14 Mno=mno2 Nm=4g",
-                string.Join(" ", new[] { "server_id", "uid", "did", "device_name", "os", "os_version", "Mno", "Nm" }.Select(key => key + "=" + fields[key])));
-
+            AssertPosted("server_id=4&uid=u2&code=12&did=did2&device_name=phone2&os=android&os_version=14&Mno=mno2&Nm=4g", apm.Next());
             LoaderNetworkAPM.SendLog(13, 42);
-            Assert.Equal("42", Fields(apm.Next().Body)["uid"]);
+            AssertPosted("uid=42", apm.Next());
             LoaderNetworkAPM.SendLog(14);
-            Assert.Equal("42", Fields(apm.Next().Body)["uid"]);
+            AssertPosted("uid=42", apm.Next());
 
             lookup.Body = "no address";
             LoaderNetworkAPM.SendLog(15);
@@ -227,7 +213,7 @@ public class ReportTests
                 Application.platform = RuntimePlatform.WindowsPlayer;
                 ApmFirstLoading.Init();
                 ApmFirstLoading.SendFirstLoadingLog(3);
-                Assert.Equal("3", Fields(apm.Next().Body)["code"]);
+                AssertPosted("code=3", apm.Next());
 
                 ApmFirstLoading.Init();
                 ApmFirstLoading.SendFirstLoadingLog(4);
