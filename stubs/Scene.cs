@@ -257,11 +257,10 @@ namespace UnityEngine
                     component.SendMessage("Update");
                 }
             }
+            // Run drops a routine whose object is destroyed.
             foreach (Coroutine routine in waiting.ToArray())
             {
-                if (!routine.owner)
-                    waiting.Remove(routine);
-                else if (IsReady(routine))
+                if (!routine.owner || IsReady(routine))
                     Run(routine);
             }
         }
