@@ -19,11 +19,11 @@ public class StartTest
     static void StartChannelOne()
     {
         InitMiniGame.AppId = 1;
-        GameObject[] scene = Host.BuildScene();
-        Transform view = scene[1].transform.Find("LoadingCanvas");
+        Scene scene = new Scene();
+        Transform view = scene.Canvas;
         Canvas canvas = view.GetComponent<Canvas>();
         Fresh.Found("left", view.Find("txt_publication_left").GetComponent<Text>().text);
-        Fresh.Found("on UI camera", canvas.worldCamera == scene[0].GetComponent<Camera>());
+        Fresh.Found("on UI camera", canvas.worldCamera == scene.roots[0].GetComponent<Camera>());
         Fresh.Found("sorting order", canvas.sortingOrder);
         GameObject splash = view.Find("img_splash").gameObject;
         for (int i = 0; i < 19; i++)
