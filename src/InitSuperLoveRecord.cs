@@ -57,6 +57,9 @@ public class InitSuperLoveRecord
         {
 
         }
+        tm.Dispose();
+        jo.Dispose();
+        jc.Dispose();
     }
 
     IEnumerator SaveOpenClient()
@@ -68,19 +71,19 @@ public class InitSuperLoveRecord
             GetIMEI();
             string unique_imei = string.Empty;
             // Fallback order: slot 0 IMEI, slot 1 IMEI, MEID, then the Unity device identifier.
-            if (imei0 != string.Empty)
+            if (!string.IsNullOrEmpty(imei0))
             {
                 unique_imei = imei0;
             }
             else
             {
-                if (imei1 != string.Empty)
+                if (!string.IsNullOrEmpty(imei1))
                 {
                     unique_imei = imei1;
                 }
                 else
                 {
-                    if (meid != string.Empty)
+                    if (!string.IsNullOrEmpty(meid))
                     {
                         unique_imei = meid;
                     }
@@ -104,6 +107,7 @@ public class InitSuperLoveRecord
             {
                 Debug.Log(www.text);
             }
+            www.Dispose();
         }
 
     }

@@ -22,7 +22,7 @@ namespace UnityEngine
         }
     }
 
-    public class AndroidJavaObject
+    public class AndroidJavaObject : IDisposable
     {
         protected readonly string javaName;
 
@@ -41,6 +41,9 @@ namespace UnityEngine
                 return (T)(object)AndroidDevice.Meid;
             throw new AndroidJavaException("java.lang.NoSuchMethodError: " + javaName + "." + methodName);
         }
+
+        // The stand-in holds no Java reference to release.
+        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
