@@ -5,7 +5,7 @@ namespace loader
 {
     /// <summary>
     /// Wraps one WWW download with a stall timeout; calling Load again disposes the previous
-    /// request.
+    /// request and unloads its bundle.
     /// </summary>
     public class WWWLoader
     {
@@ -41,6 +41,11 @@ namespace loader
             catch (Exception e)
             {
                 
+            }
+            if (mAssetBundle != null)
+            {
+                mAssetBundle.Unload(true);
+                mAssetBundle = null;
             }
             if (mNoCache)
             {
