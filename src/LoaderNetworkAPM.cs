@@ -143,6 +143,7 @@ public class LoaderNetworkAPM
 		proxy.mPostData = mInstance.PostData(errorCode, delay);
 		proxy.iErrorCode = errorCode;
 		proxy.mErrorData = delay;
+		proxy.mCallBack = mCallBack;
 		proxy.Run();
 	}
 
@@ -175,6 +176,7 @@ public class LoaderNetworkAPM
 		public string mPostData;
 		public int iErrorCode;
 		public string mErrorData;
+		public Action mCallBack;
 
 		private HttpWebRequest mRequest;
 		private bool isDNS;
@@ -311,8 +313,9 @@ public class LoaderNetworkAPM
 		{
 			isDNS = false;
 			Asyncdelegate async = new Asyncdelegate(Commit);
-			// Commit runs on a thread-pool thread; Run returns at once with no result.
-			IAsyncResult iar = async.BeginInvoke(null, null, async);
+			// Commit runs on a thread-pool thread; Run returns at once with no result, and the
+			// callback, if any, runs on that thread when Commit ends.
+			IAsyncResult iar = async.BeginInvoke(null, result => { if (mCallBack != null) mCallBack(); }, async);
 		}
 
 		private delegate void Asyncdelegate(WebProxy proxy);
