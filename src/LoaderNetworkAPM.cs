@@ -216,17 +216,21 @@ public class LoaderNetworkAPM
 				read.Write(bs, 0, bs.Length);
 				read.Close();
 
-				WebResponse httpResp = httpReq.GetResponse();
-				read = httpResp.GetResponseStream();
-				StreamReader sr = new StreamReader(read);
-				string retData = sr.ReadToEnd();
-				retstr = retData;
-				sr.Close();
-				read.Close();
-				httpResp.Close();
+				using (WebResponse httpResp = httpReq.GetResponse())
+				{
+					read = httpResp.GetResponseStream();
+					StreamReader sr = new StreamReader(read);
+					string retData = sr.ReadToEnd();
+					retstr = retData;
+					sr.Close();
+					read.Close();
+					httpResp.Close();
+				}
 			}
 			catch (WebException e)
 			{
+				// An error status comes with a response that holds the connection until closed.
+				e.Response?.Close();
 				string str1 = string.Format("APM-DNS Status:{0} ", e.Status);
 				Debug.Log("<color=red>" + str1 + "</color>");
 				if (e.Status.ToString().Equals("NameResolutionFailure") && proxy == null)
@@ -270,18 +274,21 @@ public class LoaderNetworkAPM
 				HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(url);
 				httpReq.Method = "GET";
 				httpReq.Timeout = timeout;
-				WebResponse httpResp = httpReq.GetResponse();
-				StreamReader sr = new StreamReader(httpResp.GetResponseStream(), Encoding.UTF8);
-				string retData = sr.ReadToEnd();
-				// Only the first ";"-separated entry is used.
-				iparr = retData.Split(';');
-				sr.Close();
-				httpResp.Close();
+				using (WebResponse httpResp = httpReq.GetResponse())
+				{
+					StreamReader sr = new StreamReader(httpResp.GetResponseStream(), Encoding.UTF8);
+					string retData = sr.ReadToEnd();
+					// Only the first ";"-separated entry is used.
+					iparr = retData.Split(';');
+					sr.Close();
+					httpResp.Close();
+				}
 
 				IP = rx.IsMatch(iparr[0]) ? iparr[0] : "0";
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				(e as WebException)?.Response?.Close();
 				return "0";
 			}
 			return IP;
