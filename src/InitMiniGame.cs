@@ -69,7 +69,7 @@ public class InitMiniGame
                 "软著证件号:2016SR237284";
                 Assets.ui.LoadingUI.mStrBanHaoRight = "出版物号:ISBN 978-7-7979-3480-0       \r\n审批文号:新广出审[2016]4909号";
                 JaldetecApm.Init("mcsd", GameLoader.instance);
-                JaldetecApm.ReportStep(1000);
+                JaldetecApm.ReportStep(SELROZAApmCode.Install);
                 break;
             }
             default:
