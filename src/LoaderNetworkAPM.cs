@@ -135,7 +135,6 @@ public class LoaderNetworkAPM
 	public void SendErrorCode(int errorCode, uint uid = 0, string delay = "0", string host = "", uint port = 0, Action callback = null)
 	{
 		mCallBack = callback;
-		uint bkErrorCode = (uint)errorCode;
 		// uid 0 keeps the stored uid; any other value replaces it for later reports too.
 		iUid = uid == 0 ? iUid : uid.ToString();
 		UnicomProxyItem proxy = new UnicomProxyItem();
@@ -212,18 +211,17 @@ public class LoaderNetworkAPM
 				}
 				byte[] bs = System.Text.Encoding.UTF8.GetBytes(mPostData);
 				httpReq.ContentLength = bs.Length;
-				Stream read = httpReq.GetRequestStream();
-				read.Write(bs, 0, bs.Length);
-				read.Close();
+				Stream stream = httpReq.GetRequestStream();
+				stream.Write(bs, 0, bs.Length);
+				stream.Close();
 
 				using (WebResponse httpResp = httpReq.GetResponse())
 				{
-					read = httpResp.GetResponseStream();
-					StreamReader sr = new StreamReader(read);
-					string retData = sr.ReadToEnd();
-					retstr = retData;
+					stream = httpResp.GetResponseStream();
+					StreamReader sr = new StreamReader(stream);
+					retstr = sr.ReadToEnd();
 					sr.Close();
-					read.Close();
+					stream.Close();
 					httpResp.Close();
 				}
 			}
@@ -233,7 +231,7 @@ public class LoaderNetworkAPM
 				e.Response?.Close();
 				string str1 = string.Format("APM-DNS Status:{0} ", e.Status);
 				Debug.Log("<color=red>" + str1 + "</color>");
-				if (e.Status.ToString().Equals("NameResolutionFailure") && proxy == null)
+				if (e.Status == WebExceptionStatus.NameResolutionFailure && proxy == null)
 				{
 					isDNS = true;
 					DNS_IP = DnsGet("apm.example");
@@ -263,7 +261,6 @@ public class LoaderNetworkAPM
 			string IP = string.Empty;
 			string[] iparr = new string[0];
 
-			string url = mDNS;
 			// Dotted IPv4, each part 0-255; not anchored.
 			string regEX = "((2[0-4]\\d|25[0-5]|[01]?\\d\\d?)\\.){3}(2[0-4]\\d|25[0-5]|[01]?\\d\\d?)";
 
@@ -271,7 +268,7 @@ public class LoaderNetworkAPM
 
 			try
 			{
-				HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(url);
+				HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(mDNS);
 				httpReq.Method = "GET";
 				httpReq.Timeout = timeout;
 				using (WebResponse httpResp = httpReq.GetResponse())
@@ -310,9 +307,9 @@ public class LoaderNetworkAPM
 
 			byte[] bs = System.Text.Encoding.UTF8.GetBytes(_postdata);
 			httpReq.ContentLength = bs.Length;
-			Stream read = httpReq.GetRequestStream();
-			read.Write(bs, 0, bs.Length);
-			read.Close();
+			Stream stream = httpReq.GetRequestStream();
+			stream.Write(bs, 0, bs.Length);
+			stream.Close();
 		}
 		#endregion
 
@@ -322,7 +319,7 @@ public class LoaderNetworkAPM
 			Asyncdelegate async = new Asyncdelegate(Commit);
 			// Commit runs on a thread-pool thread; Run returns at once with no result, and the
 			// callback, if any, runs on that thread when Commit ends.
-			IAsyncResult iar = async.BeginInvoke(null, result => { if (mCallBack != null) mCallBack(); }, async);
+			async.BeginInvoke(null, result => { if (mCallBack != null) mCallBack(); }, async);
 		}
 
 		private delegate void Asyncdelegate(WebProxy proxy);
