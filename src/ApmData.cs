@@ -122,9 +122,7 @@ public class ApmData
     public static long GetUnixTime()
     {
         DateTime date1 = DateTime.Now;
-        long unixTime = (date1.ToUniversalTime().Ticks - 621355968000000000) / 10000000;
-
-        return unixTime;
+        return (date1.ToUniversalTime().Ticks - 621355968000000000) / TimeSpan.TicksPerSecond;
     }
 
     public static string GetJaldetecDID()
@@ -163,8 +161,7 @@ public class ApmData
 
         try
         {
-            string imsi = jo.Call<string>("getImei", 0);
-            return imsi;
+            return jo.Call<string>("getImei", 0);
         }
         catch (Exception)
         {
@@ -172,8 +169,7 @@ public class ApmData
 
         try
         {
-            string imsi = jo.Call<string>("getImei", 1);
-            return imsi;
+            return jo.Call<string>("getImei", 1);
         }
         catch (Exception)
         {
@@ -181,8 +177,7 @@ public class ApmData
 
         try
         {
-            string imsi = jo.Call<string>("getMeid");
-            return imsi;
+            return jo.Call<string>("getMeid");
         }
         catch (Exception)
         {
