@@ -37,7 +37,7 @@ public class InitSuperLoveRecord
         {
             imei0 = tm.Call<string>("getImei", 0);
         }
-        catch (System.Exception e)
+        catch (System.Exception)
         {
             
         }
@@ -45,7 +45,7 @@ public class InitSuperLoveRecord
         {
             imei1 = tm.Call<string>("getImei", 1);
         }
-        catch (System.Exception e)
+        catch (System.Exception)
         {
 
         }
@@ -53,7 +53,7 @@ public class InitSuperLoveRecord
         {
             meid = tm.Call<string>("getMeid");
         }
-        catch (System.Exception e)
+        catch (System.Exception)
         {
 
         }

@@ -38,7 +38,7 @@ namespace loader
                     mWWW.Dispose();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 
             }
