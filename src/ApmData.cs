@@ -121,8 +121,8 @@ public class ApmData
 
     public static long GetUnixTime()
     {
-        DateTime date1 = DateTime.Now;
-        return (date1.ToUniversalTime().Ticks - 621355968000000000) / TimeSpan.TicksPerSecond;
+        DateTime now = DateTime.Now;
+        return (now.ToUniversalTime().Ticks - 621355968000000000) / TimeSpan.TicksPerSecond;
     }
 
     public static string GetJaldetecDID()

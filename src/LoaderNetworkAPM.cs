@@ -229,8 +229,8 @@ public class LoaderNetworkAPM
 			{
 				// An error status comes with a response that holds the connection until closed.
 				e.Response?.Close();
-				string str1 = string.Format("APM-DNS Status:{0} ", e.Status);
-				Debug.Log("<color=red>" + str1 + "</color>");
+				string status = string.Format("APM-DNS Status:{0} ", e.Status);
+				Debug.Log("<color=red>" + status + "</color>");
 				if (e.Status == WebExceptionStatus.NameResolutionFailure && proxy == null)
 				{
 					isDNS = true;
